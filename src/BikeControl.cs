@@ -11,6 +11,7 @@ using GTA.NaturalMotion;
 using Keys = System.Windows.Forms.Keys;
 using Font = GTA.UI.Font;
 using Control = GTA.Control;
+using Screen = GTA.UI.Screen;
 using NativeUI;
 
 namespace VehicleControl
