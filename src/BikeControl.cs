@@ -208,7 +208,7 @@ namespace VehicleControl
                             vs.WasCalled = false;
                             playerVehicle.Doors[VehicleDoorIndex.FrontLeftDoor].Close(false);
                             
-                            playerVehicle.AttachedBlip.Alpha = 0;
+                            if (playerVehicle.AttachedBlip != null) playerVehicle.AttachedBlip.Alpha = 0;
                             PlaySoundFromEntity(-1, "Remote_Control_Close", playerVehicle, "PI_Menu_Sounds");
                             
                         }
@@ -1419,7 +1419,7 @@ namespace VehicleControl
                         MENU_Configurations(mainMenu, "~s~Configurations");
                         mainMenu.RefreshIndex();
                     }
-                    if(attempts == 0)
+                    else if(attempts == 0)
                     {
                         attempts++;
                         ShowNotify("~r~Are You Sure You Want To Remove This Vehicle?", true);
@@ -1923,6 +1923,7 @@ namespace VehicleControl
                             else
                             {
                                 currentVehicleState.VehicleLockedWhileDriverIn = true;
+                                vehicle.LockStatus = VehicleLockStatus.Locked;
                             }
                         }
                         else

@@ -212,7 +212,7 @@ namespace VehicleControl
                         }
                         try
                         {
-                            return (T)Convert.ChangeType(data2, typeof(T));
+                            return typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), data2) : (T)Convert.ChangeType(data2, typeof(T));
                         }
                         catch (InvalidCastException)
                         {

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using GTA;
+using GTA.Math;
+using Xunit;
+
+namespace VehicleControl.Tests
+{
+    public class RuleTests : IDisposable
+    {
+        readonly string path = Path.GetTempFileName();
+
+        public void Dispose() => File.Delete(path);
+
+        [Fact]
+        public void SectionScriptWritesSectionsAndReadsThemBack()
+        {
+            SectionScript file = new SectionScript(path);
+            Assert.Equal("5", file.GetValueCreate("[A]", "Max", "5"));
+            Assert.Equal("5", file.GetValueCreate("[A]", "Max", "7"));
+            file.SetValue("[A]", "Max", 9);
+            file.SetValue("[B]", "Name", "two words");
+            file.SetValue("[B]", "Style", DrivingStyle.Rushed);
+            Assert.Equal(new[] { "[A]", "[B]" }, file.GetAllSections());
+
+            SectionScript read = new SectionScript(path);
+            Assert.Equal(9, read.GetValue("[A]", "Max", 0));
+            Assert.Equal("two words", read.GetValue("[B]", "Name", ""));
+            Assert.Equal(DrivingStyle.Rushed, read.GetValue("[B]", "Style", DrivingStyle.Normal));
+            read.RemoveValue("[A]", "Max");
+            Assert.False(file.DoesIndexExist("[A]", "Max"));
+        }
+
+        [Fact]
+        public void SectionScriptEncryptsWithAPasswordAndDecrypts()
+        {
+            SectionScript file = new SectionScript(path);
+            file.Encrypt("password");
+            file.SetValue("[A]", "Key", "secret");
+            Assert.DoesNotContain("secret", File.ReadAllText(path));
+            Assert.Equal("secret", new SectionScript(path, "password").GetValue("[A]", "Key", ""));
+            file.Decrypt("password");
+            Assert.Contains("Key secret", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void MultiComplexRoundTripsChecksAndComparesIgnoringOrder()
+        {
+            MultiComplex<int> keys = MultiComplex<int>.FromString("17 84");
+            Assert.Equal("17 84", keys.ToString());
+            Assert.True(MultiComplex<int>.FromString(" ").IsEmpty());
+            Assert.True(keys.Equals(new MultiComplex<int>(84, 17)));
+            Assert.False(keys.Equals(new MultiComplex<int>(84)));
+            Assert.True(keys.Check(84, 17, 5));
+            Assert.False(keys.Check(84));
+            Assert.False(new MultiComplex<int>().Check(84));
+        }
+
+        [Fact]
+        public void EventTriggerCallsOnlyRegisteredHandlers()
+        {
+            EventTrigger trigger = new EventTrigger();
+            object received = null;
+            trigger.RegisterEventHandler("AddKeys", args => received = args);
+            Assert.True(trigger.Call("AddKeys", 84));
+            Assert.Equal(84, received);
+            trigger.UnregisterEventHandler("AddKeys");
+            Assert.False(trigger.Call("AddKeys", 85));
+            Assert.False(trigger.Call("SaveKeys"));
+        }
+
+        [Fact]
+        public void VehicleStateIsLockedForEveryStatusButUnlocked()
+        {
+            ScriptHost.NewWorld();
+            VehicleState state = new VehicleState(ScriptHost.CreateVehicle("Elegy", "NEON 01", new Vector3(0, 0, 0)));
+            foreach (VehicleLockStatus status in Enum.GetValues(typeof(VehicleLockStatus)))
+            {
+                state.vehicle.LockStatus = status;
+                Assert.Equal(status != VehicleLockStatus.Unlocked, state.IsLocked());
+            }
+        }
+
+        [Fact]
+        public void ControlNamesAndSpacedStrings()
+        {
+            Assert.Equal("A", ControllerKeyNames.GetControlName(201));
+            Assert.Equal("NA", ControllerKeyNames.GetControlName(191));
+            Assert.Equal("None", ControllerKeyNames.GetControlName(999));
+            Assert.Equal("Front Left Door", Engine.GetSpacedString(VehicleDoorIndex.FrontLeftDoor));
+            Assert.Equal("Window 12 B", Engine.GetSpacedString("Window12B"));
+        }
+    }
+}
