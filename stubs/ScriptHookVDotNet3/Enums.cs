@@ -52,9 +52,9 @@ namespace GTA
 
     public enum WeaponHash { Unarmed }
 
-    public enum BlipSprite { Standard, PersonalVehicleCar, PersonalVehicleBike }
+    public enum BlipSprite { PersonalVehicleCar, PersonalVehicleBike }
 
-    public enum BlipColor { White, Red }
+    public enum BlipColor { Red }
 
     // What a model is, as the game knows it of its models; the host gives it to the vehicles it creates.
     public enum ModelKind { None, Car, Bike, Bicycle, Plane }

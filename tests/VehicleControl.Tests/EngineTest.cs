@@ -17,6 +17,7 @@ namespace VehicleControl.Tests
         readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + "/";
         readonly string[] paths = { Engine.ConfigDir, Engine.ConfigFile, Engine.LogFile };
         readonly TextWriter console = Console.Out;
+        readonly TextReader input = Console.In;
         readonly StringWriter screen = new StringWriter();
         protected Vehicle Car;
         protected Vehicle Convertible;
@@ -34,6 +35,7 @@ namespace VehicleControl.Tests
 
         protected static string Ini => File.ReadAllText(Engine.ConfigFile);
 
+        // The mod's settings come back to their defaults from the new ini on the first frame.
         protected void Start()
         {
             ScriptHost.NewWorld();
@@ -84,6 +86,7 @@ namespace VehicleControl.Tests
         public void Dispose()
         {
             Console.SetOut(console);
+            Console.SetIn(input);
             Engine.ConfigDir = paths[0];
             Engine.ConfigFile = paths[1];
             Engine.LogFile = paths[2];
