@@ -35,8 +35,8 @@ namespace VehicleControl.Tests
         public void SectionScriptEncryptsWithAPasswordAndDecrypts()
         {
             SectionScript file = new SectionScript(path);
-            file.Encrypt("password");
             file.SetValue("[A]", "Key", "secret");
+            file.Encrypt("password");
             Assert.DoesNotContain("secret", File.ReadAllText(path));
             Assert.Equal("secret", new SectionScript(path, "password").GetValue("[A]", "Key", ""));
             file.Decrypt("password");

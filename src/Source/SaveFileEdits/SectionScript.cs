@@ -305,8 +305,9 @@ namespace VehicleControl
         {
             try
             {
+                Dictionary<string, string[]> data = ReadFile();
                 this._password = password;
-                SaveFile(ReadFile());
+                SaveFile(data);
             }
             catch (Exception ex)
             {
