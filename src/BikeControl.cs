@@ -1252,7 +1252,8 @@ namespace VehicleControl
                 if(item == maxManagedVehs)
                 {
                     int max = MaxManagedVehicles;
-                    int.TryParse(Game.GetUserInput(WindowTitle.FMMC_KEY_TIP10, MaxManagedVehicles.ToString(), 2), out max);
+                    if (!int.TryParse(Game.GetUserInput(WindowTitle.FMMC_KEY_TIP10, MaxManagedVehicles.ToString(), 2), out max))
+                        max = MaxManagedVehicles;
                     if (max < 1)
                         max = 1;
             
@@ -1266,7 +1267,8 @@ namespace VehicleControl
                 if(item == calledVehSpeed)
                 {
                     int max = CalledVehicleSpeed;
-                    int.TryParse(Game.GetUserInput(WindowTitle.FMMC_KEY_TIP10, CalledVehicleSpeed.ToString(), 3), out max);
+                    if (!int.TryParse(Game.GetUserInput(WindowTitle.FMMC_KEY_TIP10, CalledVehicleSpeed.ToString(), 3), out max))
+                        max = CalledVehicleSpeed;
                     if (max > 200)
                         max = 200;
                     if (max < 15)
@@ -2116,9 +2118,10 @@ namespace VehicleControl
         {
             if (!GamePlayer.IsInVehicle(vehicle))
             {
+                Ped unknown = null;
                 if (vehicle.Driver == null)
                 {
-                    Ped unknown = World.CreateRandomPed(new Vector3(0, 0, 0));
+                    unknown = World.CreateRandomPed(new Vector3(0, 0, 0));
                     unknown.IsVisible = false;
                     unknown.Task.ClearAll();
                     unknown.Task.WarpIntoVehicle(vehicle, VehicleSeat.Driver);
@@ -2133,8 +2136,8 @@ namespace VehicleControl
 
                 ShowNotify("~s~Vehicle's Radio Station Changed To ~b~" + radioStation + "~s~!");
 
-                if (vehicle.Driver != null && vehicle.Driver != GamePlayer)
-                    vehicle.Driver.Delete();
+                if (unknown != null)
+                    unknown.Delete();
                 Log("Vehicle's Radio Station Set " + radioStation);
             }
             else

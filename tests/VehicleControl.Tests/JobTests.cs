@@ -134,6 +134,13 @@ namespace VehicleControl.Tests
             Assert.True(Car.Doors[VehicleDoorIndex.FrontLeftDoor].IsOpen);
             Assert.Null(Car.Driver);
             Assert.Contains("Your Personal Vehicle Has Arrived!", Shown());
+
+            Player.Position = new Vector3(400, 30, 0);
+            Press(Keys.OemQuestion, Keys.B, Keys.Enter, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Right, Keys.Enter);
+            Assert.Equal("RADIO_01_CLASS_ROCK", Car.RadioStation);
+            Frames(100);
+            Assert.True(Car.Position.DistanceTo(Player.Position) <= 5);
+            Assert.DoesNotContain("Exception", File.ReadAllText(Engine.LogFile));
         }
 
         [Fact]
@@ -195,13 +202,17 @@ namespace VehicleControl.Tests
         [Fact]
         public void ConfigurationsMenuSavesReloadsAndResets()
         {
-            Console.SetIn(new StringReader("0\n300\n5\n"));
+            Console.SetIn(new StringReader("\n0\n300\nabc\n5\n"));
             Press(Keys.B, Keys.Up, Keys.Enter, Keys.Enter);
             Assert.Contains("EngineAutoOn True", Ini);
 
             Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Enter);
+            Assert.Equal(5, Engine.MaxManagedVehicles);
+            Press(Keys.Enter);
             Assert.Equal(1, Engine.MaxManagedVehicles);
             Press(Keys.Down, Keys.Down, Keys.Enter);
+            Assert.Equal(200, Engine.CalledVehicleSpeed);
+            Press(Keys.Enter);
             Assert.Equal(200, Engine.CalledVehicleSpeed);
             Press(Keys.Enter);
             Assert.Contains("CalledVehicleSpeed 15", Ini);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using GTA;
 using GTA.Math;
@@ -21,12 +22,15 @@ namespace VehicleControl.Tests
             file.SetValue("[A]", "Max", 9);
             file.SetValue("[B]", "Name", "two words");
             file.SetValue("[B]", "Style", DrivingStyle.Rushed);
+            file.SetValue("[B]", "Speed", "fast");
             Assert.Equal(new[] { "[A]", "[B]" }, file.GetAllSections());
 
             SectionScript read = new SectionScript(path);
             Assert.Equal(9, read.GetValue("[A]", "Max", 0));
             Assert.Equal("two words", read.GetValue("[B]", "Name", ""));
             Assert.Equal(DrivingStyle.Rushed, read.GetValue("[B]", "Style", DrivingStyle.Normal));
+            Assert.Equal(50, read.GetValue("[B]", "Speed", 50));
+            Assert.Equal(DrivingStyle.Normal, read.GetValue("[B]", "Speed", DrivingStyle.Normal));
             read.RemoveValue("[A]", "Max");
             Assert.False(file.DoesIndexExist("[A]", "Max"));
         }
@@ -38,6 +42,7 @@ namespace VehicleControl.Tests
             file.SetValue("[A]", "Key", "secret");
             file.Encrypt("password");
             Assert.DoesNotContain("secret", File.ReadAllText(path));
+            file.Decrypt("wrong");
             Assert.Equal("secret", new SectionScript(path, "password").GetValue("[A]", "Key", ""));
             file.Decrypt("password");
             Assert.Contains("Key secret", File.ReadAllText(path));
@@ -48,8 +53,10 @@ namespace VehicleControl.Tests
         {
             MultiComplex<int> keys = MultiComplex<int>.FromString("17 84");
             Assert.Equal("17 84", keys.ToString());
+            Assert.Equal("17 84", MultiComplex<int>.FromString("17 x 84").ToString());
             Assert.True(MultiComplex<int>.FromString(" ").IsEmpty());
             Assert.True(keys.Equals(new MultiComplex<int>(84, 17)));
+            Assert.Contains(new MultiComplex<int>(84, 17), new HashSet<MultiComplex<int>> { keys });
             Assert.False(keys.Equals(new MultiComplex<int>(84)));
             Assert.True(keys.Check(84, 17, 5));
             Assert.False(keys.Check(84));

@@ -123,7 +123,7 @@ namespace VehicleControl
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.codes.Distinct().Aggregate(0, (hash, code) => hash ^ (code?.GetHashCode() ?? 0));
         }
 
         public override bool Equals(object obj)
@@ -184,7 +184,7 @@ namespace VehicleControl
                 {
                     items.Add((T)Convert.ChangeType(key, typeof(T)));
                 }
-                catch (InvalidCastException ex)
+                catch (Exception ex)
                 {
                     Console.WriteLine(ex);
                 }

@@ -214,7 +214,7 @@ namespace VehicleControl
                         {
                             return typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), data2) : (T)Convert.ChangeType(data2, typeof(T));
                         }
-                        catch (InvalidCastException)
+                        catch (Exception)
                         {
                             return result;
                         }
@@ -610,12 +610,14 @@ namespace VehicleControl
                     catch (Exception ex)
                     {
                         Console.WriteLine(ex.ToString());
+                        r.Close();
+                        throw new InvalidDataException("OpenData: Failed To Decrypt File " + path, ex);
                     }
                 }
                 r.Close();
 
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is InvalidDataException))
             {
                 Debug.WriteLine("OpenData: Failed To Read File " + path);
                 Debug.WriteLine(ex);
