@@ -68,39 +68,39 @@ namespace VehicleControl
 
         public MultiComplex<int> PressedKeys = new MultiComplex<int>();
         public MultiComplex<int> PressedControls = new MultiComplex<int>();
-        private MultiComplex<int> ToggleVehicleMenu_KEY = new MultiComplex<int>(66);  // B
-        private MultiComplex<int> ToggleVehicleEngine_KEY = new MultiComplex<int>(84);  // T
-        private MultiComplex<int> ToggleVehicleHazards_KEY = new MultiComplex<int>(75);  // K
-        private MultiComplex<int> ToggleVehicleLeftIndicator_KEY = new MultiComplex<int>(74);  // J
-        private MultiComplex<int> ToggleVehicleRightIndicator_KEY = new MultiComplex<int>(76);  // L
-        private MultiComplex<int> ToggleVehicleInteriorLight_KEY = new MultiComplex<int>(73);  // I
-        private MultiComplex<int> ToggleVehicleHood_KEY = new MultiComplex<int>(89);  // Y
-        private MultiComplex<int> ToggleVehicleTrunk_KEY = new MultiComplex<int>(85);  // U
-        private MultiComplex<int> ToggleVehicleDoors_KEY = new MultiComplex<int>(88);  // X
-        private MultiComplex<int> ToggleVehicleWindows_KEY = new MultiComplex<int>(90);  // Z
-        private MultiComplex<int> ToggleVehicleHandBrake_KEY = new MultiComplex<int>(188);
-        private MultiComplex<int> ToggleVehicleRoof_KEY = new MultiComplex<int>(221);
-        private MultiComplex<int> ToggleVehicleLock_KEY = new MultiComplex<int>(219);
-        private MultiComplex<int> SwitchVehicleSeats_KEY = new MultiComplex<int>(71);  // G
-        private MultiComplex<int> CallCurrentVehicle_KEY = new MultiComplex<int>(191);
-        private MultiComplex<int> EnterVehicleAsPassenger_KEY = new MultiComplex<int>(71);   //G
+        private MultiComplex<int> ToggleVehicleMenu_KEY = new MultiComplex<int>((int)Keys.B);
+        private MultiComplex<int> ToggleVehicleEngine_KEY = new MultiComplex<int>((int)Keys.T);
+        private MultiComplex<int> ToggleVehicleHazards_KEY = new MultiComplex<int>((int)Keys.K);
+        private MultiComplex<int> ToggleVehicleLeftIndicator_KEY = new MultiComplex<int>((int)Keys.J);
+        private MultiComplex<int> ToggleVehicleRightIndicator_KEY = new MultiComplex<int>((int)Keys.L);
+        private MultiComplex<int> ToggleVehicleInteriorLight_KEY = new MultiComplex<int>((int)Keys.I);
+        private MultiComplex<int> ToggleVehicleHood_KEY = new MultiComplex<int>((int)Keys.Y);
+        private MultiComplex<int> ToggleVehicleTrunk_KEY = new MultiComplex<int>((int)Keys.U);
+        private MultiComplex<int> ToggleVehicleDoors_KEY = new MultiComplex<int>((int)Keys.X);
+        private MultiComplex<int> ToggleVehicleWindows_KEY = new MultiComplex<int>((int)Keys.Z);
+        private MultiComplex<int> ToggleVehicleHandBrake_KEY = new MultiComplex<int>((int)Keys.Oemcomma);
+        private MultiComplex<int> ToggleVehicleRoof_KEY = new MultiComplex<int>((int)Keys.OemCloseBrackets);
+        private MultiComplex<int> ToggleVehicleLock_KEY = new MultiComplex<int>((int)Keys.OemOpenBrackets);
+        private MultiComplex<int> SwitchVehicleSeats_KEY = new MultiComplex<int>((int)Keys.G);
+        private MultiComplex<int> CallCurrentVehicle_KEY = new MultiComplex<int>((int)Keys.OemQuestion);
+        private MultiComplex<int> EnterVehicleAsPassenger_KEY = new MultiComplex<int>((int)Keys.G);
 
         private MultiComplex<int> CallCurrentVehicle_CONTROL = new MultiComplex<int>((int)Control.FrontendY);
         private MultiComplex<int> EnterVehicleAsPassenger_CONTROL = new MultiComplex<int>((int)Control.FrontendX);
         private MultiComplex<int> SwitchVehicleSeats_CONTROL = new MultiComplex<int>((int)Control.FrontendX);
         private MultiComplex<int> ToggleVehicleEngine_CONTROL = new MultiComplex<int>((int)Control.FrontendAccept);
         private MultiComplex<int> ToggleVehicleMenu_CONTROL = new MultiComplex<int>((int)Control.FrontendCancel);
-        private MultiComplex<int> ToggleVehicleHazards_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleLeftIndicator_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleRightIndicator_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleInteriorLight_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleHood_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleTrunk_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleDoors_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleWindows_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleHandBrake_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleRoof_CONTROL = new MultiComplex<int>((int)-1);
-        private MultiComplex<int> ToggleVehicleLock_CONTROL = new MultiComplex<int>((int)-1);
+        private MultiComplex<int> ToggleVehicleHazards_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleLeftIndicator_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleRightIndicator_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleInteriorLight_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleHood_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleTrunk_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleDoors_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleWindows_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleHandBrake_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleRoof_CONTROL = new MultiComplex<int>(-1);
+        private MultiComplex<int> ToggleVehicleLock_CONTROL = new MultiComplex<int>(-1);
 
         private Keys ModifyKeybindsConfirm = Keys.Enter;
         private Keys ModifyKeybindsCancel = Keys.Escape;
@@ -804,27 +804,27 @@ namespace VehicleControl
                 _config.Reload();
 
                 //Keyboard Keys
-                ToggleVehicleMenu_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleMenu", new MultiComplex<int>(new int[] { 66 }).ToString()));
-                ToggleVehicleEngine_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleEngine", new MultiComplex<int>(new int[] { 84 }).ToString()));
-                ToggleVehicleHazards_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHazards", new MultiComplex<int>(new int[] { 75 }).ToString()));
-                ToggleVehicleLeftIndicator_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleLeftIndicator", new MultiComplex<int>(new int[] { 74 }).ToString()));
-                ToggleVehicleRightIndicator_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleRightIndicator", new MultiComplex<int>(new int[] { 76 }).ToString()));
-                ToggleVehicleInteriorLight_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleInteriorLight", new MultiComplex<int>(new int[] { 73 }).ToString()));
-                ToggleVehicleHood_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHood", new MultiComplex<int>(new int[] { 89 }).ToString()));
-                ToggleVehicleTrunk_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleTrunk", new MultiComplex<int>(new int[] { 85 }).ToString()));
-                ToggleVehicleDoors_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleDoors", new MultiComplex<int>(new int[] { 88 }).ToString()));
-                ToggleVehicleWindows_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleWindows", new MultiComplex<int>(new int[] { 90 }).ToString()));
-                ToggleVehicleHandBrake_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHandBrake", new MultiComplex<int>(new int[] { 188 }).ToString()));
-                ToggleVehicleLock_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleLock", new MultiComplex<int>(new int[] { 219 }).ToString()));
-                ToggleVehicleRoof_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleRoof", new MultiComplex<int>(new int[] { 221 }).ToString()));
+                ToggleVehicleMenu_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleMenu", new MultiComplex<int>(new int[] { (int)Keys.B }).ToString()));
+                ToggleVehicleEngine_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleEngine", new MultiComplex<int>(new int[] { (int)Keys.T }).ToString()));
+                ToggleVehicleHazards_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHazards", new MultiComplex<int>(new int[] { (int)Keys.K }).ToString()));
+                ToggleVehicleLeftIndicator_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleLeftIndicator", new MultiComplex<int>(new int[] { (int)Keys.J }).ToString()));
+                ToggleVehicleRightIndicator_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleRightIndicator", new MultiComplex<int>(new int[] { (int)Keys.L }).ToString()));
+                ToggleVehicleInteriorLight_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleInteriorLight", new MultiComplex<int>(new int[] { (int)Keys.I }).ToString()));
+                ToggleVehicleHood_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHood", new MultiComplex<int>(new int[] { (int)Keys.Y }).ToString()));
+                ToggleVehicleTrunk_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleTrunk", new MultiComplex<int>(new int[] { (int)Keys.U }).ToString()));
+                ToggleVehicleDoors_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleDoors", new MultiComplex<int>(new int[] { (int)Keys.X }).ToString()));
+                ToggleVehicleWindows_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleWindows", new MultiComplex<int>(new int[] { (int)Keys.Z }).ToString()));
+                ToggleVehicleHandBrake_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleHandBrake", new MultiComplex<int>(new int[] { (int)Keys.Oemcomma }).ToString()));
+                ToggleVehicleLock_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleLock", new MultiComplex<int>(new int[] { (int)Keys.OemOpenBrackets }).ToString()));
+                ToggleVehicleRoof_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "ToggleVehicleRoof", new MultiComplex<int>(new int[] { (int)Keys.OemCloseBrackets }).ToString()));
 
-                EnterVehicleAsPassenger_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "EnterVehicleAsPassenger", new MultiComplex<int>(new int[] { 71 }).ToString()));
-                SwitchVehicleSeats_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "SwitchVehicleSeats", new MultiComplex<int>(new int[] { 71 }).ToString()));
-                CallCurrentVehicle_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "CallCurrentVehicle", new MultiComplex<int>(new int[] { 191 }).ToString()));
+                EnterVehicleAsPassenger_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "EnterVehicleAsPassenger", new MultiComplex<int>(new int[] { (int)Keys.G }).ToString()));
+                SwitchVehicleSeats_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "SwitchVehicleSeats", new MultiComplex<int>(new int[] { (int)Keys.G }).ToString()));
+                CallCurrentVehicle_KEY = MultiComplex<int>.FromString(_config.GetValueCreate("[KeyboardKeys]", "CallCurrentVehicle", new MultiComplex<int>(new int[] { (int)Keys.OemQuestion }).ToString()));
 
                 //Controller Keys
-                ToggleVehicleMenu_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleMenu", new MultiComplex<int>(new int[] { 187 }).ToString()));
-                ToggleVehicleEngine_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleEngine", new MultiComplex<int>(new int[] { 188 }).ToString()));
+                ToggleVehicleMenu_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleMenu", new MultiComplex<int>(new int[] { (int)Control.FrontendDown }).ToString()));
+                ToggleVehicleEngine_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleEngine", new MultiComplex<int>(new int[] { (int)Control.FrontendUp }).ToString()));
                 ToggleVehicleHazards_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleHazards", new MultiComplex<int>(new int[] { -1 }).ToString()));
                 ToggleVehicleLeftIndicator_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleLeftIndicator", new MultiComplex<int>(new int[] { -1 }).ToString()));
                 ToggleVehicleRightIndicator_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleRightIndicator", new MultiComplex<int>(new int[] { -1 }).ToString()));
@@ -837,9 +837,9 @@ namespace VehicleControl
                 ToggleVehicleLock_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleLock", new MultiComplex<int>(new int[] { -1 }).ToString()));
                 ToggleVehicleRoof_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "ToggleVehicleRoof", new MultiComplex<int>(new int[] { -1 }).ToString()));
 
-                EnterVehicleAsPassenger_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "EnterVehicleAsPassenger", new MultiComplex<int>(new int[] { 203 }).ToString()));
-                SwitchVehicleSeats_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "SwitchVehicleSeats", new MultiComplex<int>(new int[] { 203 }).ToString()));
-                CallCurrentVehicle_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "CallCurrentVehicle", new MultiComplex<int>(new int[] { 202 }).ToString()));
+                EnterVehicleAsPassenger_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "EnterVehicleAsPassenger", new MultiComplex<int>(new int[] { (int)Control.FrontendX }).ToString()));
+                SwitchVehicleSeats_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "SwitchVehicleSeats", new MultiComplex<int>(new int[] { (int)Control.FrontendX }).ToString()));
+                CallCurrentVehicle_CONTROL = MultiComplex<int>.FromString(_config.GetValueCreate("[ControllerKeys]", "CallCurrentVehicle", new MultiComplex<int>(new int[] { (int)Control.FrontendCancel }).ToString()));
 
 
                 //Configs
