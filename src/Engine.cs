@@ -253,16 +253,16 @@ namespace VehicleControl
 
 
 
-        private void OnKeyDown(object sender, KeyEventArgs e) //OnKeyDown
+        private void OnKeyDown(object sender, KeyEventArgs e)
         {
-            bool IsModfing = true;
+            bool CanReceiveKey = true;
             PressedKeys.AddComplex(e.KeyValue);
            
             if (IsModifingControllerKey)
             {
                 if(e.KeyCode != ModifyKeybindsCancel && e.KeyCode != ModifyKeybindsConfirm)
                 {
-                    IsModfing = false;
+                    CanReceiveKey = false;
                     e.Handled = true;
                     e.SuppressKeyPress = true;
                 }
@@ -274,14 +274,14 @@ namespace VehicleControl
                 if (IsModifingKeyboardKey == false) {
                     foreach (Tuple<Tuple<string,string>, MultiComplex<int>> tc in KeyboardKeys) {
                         if (Game.LastInputMethod != InputMethod.GamePad) {
-                            if (PressedKeys.Contains(tc.Item2) && tc.Item2.Count() > 0 && tc.Item2.Contains(e.KeyValue) && !string.IsNullOrWhiteSpace(tc.Item2.ToString()) && IsModfing) OnKeyReceive(tc.Item2);
+                            if (PressedKeys.Contains(tc.Item2) && tc.Item2.Count() > 0 && tc.Item2.Contains(e.KeyValue) && !string.IsNullOrWhiteSpace(tc.Item2.ToString()) && CanReceiveKey) OnKeyReceive(tc.Item2);
                         }
                     }
                 }
             }
         }
 
-        private void OnKeyUp(object sender, KeyEventArgs e) //OnKeyUp
+        private void OnKeyUp(object sender, KeyEventArgs e)
         {
             if (IsModifingControllerKey)
             {
@@ -522,15 +522,15 @@ namespace VehicleControl
                         {
 
 
-                            string vehicleClass = Function.Call<string>((Hash)0x7CE1CCB9B293020E, (Entity)vehicleState.vehicle);
+                            string numberPlate = Function.Call<string>((Hash)0x7CE1CCB9B293020E, vehicleState.vehicle);
                             if (i == 0)
                             {
                                 i++;
-                                MENU_Vehicles(mainMenu, "~s~" + vehicleState.vehicle.DisplayName + "(~r~" + vehicleClass + "~s~)~g~ *Current*", vehicleState.vehicle);
+                                MENU_Vehicles(mainMenu, "~s~" + vehicleState.vehicle.DisplayName + "(~r~" + numberPlate + "~s~)~g~ *Current*", vehicleState.vehicle);
                             }
                             else
                             {
-                                MENU_Vehicles(mainMenu, "~s~" + vehicleState.vehicle.DisplayName + "(~r~" + vehicleClass + "~s~)", vehicleState.vehicle);
+                                MENU_Vehicles(mainMenu, "~s~" + vehicleState.vehicle.DisplayName + "(~r~" + numberPlate + "~s~)", vehicleState.vehicle);
                             }
                         }
                         MENU_Keybinds(mainMenu, "~s~Modify Keybinds");
@@ -1167,8 +1167,8 @@ namespace VehicleControl
             maxManagedVehs.Enabled = true;
             sub1.AddItem(maxManagedVehs);
 
-            List<dynamic> stylel = new List<dynamic> { DrivingStyle.AvoidTraffic, DrivingStyle.AvoidTrafficExtremely, DrivingStyle.IgnoreLights, DrivingStyle.Normal, DrivingStyle.Rushed, DrivingStyle.SometimesOvertakeTraffic };
-            UIMenuListItem style = new UIMenuListItem("~s~Called Vehicle Driving Style", stylel, stylel.IndexOf(CalledVehicleDrivingStyle), "~s~Change The Called Vehicle Driving Style.");
+            List<dynamic> drivingStyles = new List<dynamic> { DrivingStyle.AvoidTraffic, DrivingStyle.AvoidTrafficExtremely, DrivingStyle.IgnoreLights, DrivingStyle.Normal, DrivingStyle.Rushed, DrivingStyle.SometimesOvertakeTraffic };
+            UIMenuListItem style = new UIMenuListItem("~s~Called Vehicle Driving Style", drivingStyles, drivingStyles.IndexOf(CalledVehicleDrivingStyle), "~s~Change The Called Vehicle Driving Style.");
             sub1.AddItem(style);
             style.Enabled = true;
 
@@ -1188,7 +1188,7 @@ namespace VehicleControl
             {
                 if(item == style)
                 {
-                    CalledVehicleDrivingStyle = stylel[style.Index];
+                    CalledVehicleDrivingStyle = drivingStyles[style.Index];
                     _config.SetValue("[Configs]", "CalledVehicleDrivingStyle", CalledVehicleDrivingStyle);
                     ShowNotify("~s~Called Vehicle Driving Style Changed To ~g~" + CalledVehicleDrivingStyle.ToString() + ".", true);
 
@@ -1211,7 +1211,7 @@ namespace VehicleControl
                     notifications.Checked = EnableNotifications;
                     sounds.Checked = EnableSounds;
                     maxManagedVehs.Text = "~s~Max Managed Vehicles ~g~" + MaxManagedVehicles.ToString();
-                    style.Index = stylel.IndexOf(CalledVehicleDrivingStyle);
+                    style.Index = drivingStyles.IndexOf(CalledVehicleDrivingStyle);
                     calledVehSpeed.Text = "~s~Called Vehicle Speed ~g~" + CalledVehicleSpeed.ToString();
                     sub1.RefreshIndex();
                 }
@@ -1237,7 +1237,7 @@ namespace VehicleControl
                         notifications.Checked = EnableNotifications;
                         sounds.Checked = EnableSounds;
                         maxManagedVehs.Text = "~s~Max Managed Vehicles ~g~" + MaxManagedVehicles.ToString();
-                        style.Index = stylel.IndexOf(CalledVehicleDrivingStyle);
+                        style.Index = drivingStyles.IndexOf(CalledVehicleDrivingStyle);
                         calledVehSpeed.Text = "~s~Called Vehicle Speed ~g~" + CalledVehicleSpeed.ToString();
                         sub1.RefreshIndex();
                     }
@@ -1383,15 +1383,15 @@ namespace VehicleControl
 
           
             //Other Functions
-            UIMenuItem button = new UIMenuItem("~s~Call Vehicle", "~s~Call The Vehicle To Your Position.");
-            button.Enabled = true;
-            UIMenuItem button2 = new UIMenuItem("~r~Remove Vehicle", "~r~Remove The Vehicle From The Managed Vehicles.");
-            button2.Enabled = true;
+            UIMenuItem callButton = new UIMenuItem("~s~Call Vehicle", "~s~Call The Vehicle To Your Position.");
+            callButton.Enabled = true;
+            UIMenuItem removeButton = new UIMenuItem("~r~Remove Vehicle", "~r~Remove The Vehicle From The Managed Vehicles.");
+            removeButton.Enabled = true;
             int attempts = 0;
 
             sub1.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
             {
-                if(item == button2)
+                if(item == removeButton)
                 {
                     if(VehicleManager.IsVehicleFound(vehicle) && attempts > 0)
                     {
@@ -1406,15 +1406,15 @@ namespace VehicleControl
                         int i = 0;
                         foreach (VehicleState vs in VehicleManager.GetVehicles(true))
                         {
-                            string vehicleClass = Function.Call<string>((Hash)0x7CE1CCB9B293020E, (Entity)vs.vehicle);
+                            string numberPlate = Function.Call<string>((Hash)0x7CE1CCB9B293020E, vs.vehicle);
                             if (i == 0)
                             {
                                 i++;
-                                MENU_Vehicles(mainMenu, "~s~" + vs.vehicle.DisplayName + "(~r~" + vehicleClass + "~s~)~g~ *Current*", vs.vehicle);
+                                MENU_Vehicles(mainMenu, "~s~" + vs.vehicle.DisplayName + "(~r~" + numberPlate + "~s~)~g~ *Current*", vs.vehicle);
                             }
                             else
                             {
-                                MENU_Vehicles(mainMenu, "~s~" + vs.vehicle.DisplayName + "(~r~" + vehicleClass + "~s~)", vs.vehicle);
+                                MENU_Vehicles(mainMenu, "~s~" + vs.vehicle.DisplayName + "(~r~" + numberPlate + "~s~)", vs.vehicle);
                             }
                         }
                         MENU_Keybinds(mainMenu, "~s~Modify Keybinds");
@@ -1427,32 +1427,32 @@ namespace VehicleControl
                         ShowNotify("~r~Are You Sure You Want To Remove This Vehicle?", true);
                     }
                 }
-                if(item == button)
+                if(item == callButton)
                 {
                     CallPersonalVehicle(vehicle, currentVehicleState);
                 }
             });
 
             //Toggle Lights
-            UIMenu Sub = _menuPool.AddSubMenu(sub1, "~s~Manage Lights");
-            UIMenuCheckboxItem lsub = new UIMenuCheckboxItem("~s~Toggle Low Light Beams", 
+            UIMenu lightsMenu = _menuPool.AddSubMenu(sub1, "~s~Manage Lights");
+            UIMenuCheckboxItem lowBeamsCheckbox = new UIMenuCheckboxItem("~s~Toggle Low Light Beams", 
                 vehicle.AreLightsOn, "~s~Toggle ~g~On~s~/~r~Off~s~ The Vehicle Low Light Beams.");
-            UIMenuCheckboxItem lsub1 = new UIMenuCheckboxItem("~s~Toggle High Light Beams", 
+            UIMenuCheckboxItem highBeamsCheckbox = new UIMenuCheckboxItem("~s~Toggle High Light Beams", 
                 vehicle.AreLightsOn && vehicle.AreHighBeamsOn, "~s~Toggle ~g~On~s~/~r~Off~s~ The Vehicle High Light Beams.");
-            Sub.AddItem(lsub);
-            Sub.AddItem(lsub1);
+            lightsMenu.AddItem(lowBeamsCheckbox);
+            lightsMenu.AddItem(highBeamsCheckbox);
 
-            Sub.OnCheckboxChange += new CheckboxChangeEvent((sender, item, checked_) =>
+            lightsMenu.OnCheckboxChange += new CheckboxChangeEvent((sender, item, checked_) =>
             {
 
-                if (item == lsub)
+                if (item == lowBeamsCheckbox)
                 {
                     if (checked_)
                     {
                         if (!vehicle.AreLightsOn)
                         {
                             vehicle.AreLightsOn = true;
-                            lsub1.Enabled = true;
+                            highBeamsCheckbox.Enabled = true;
                             ShowNotify("~s~You Toggled The Vehicle's Low Light Beams ~g~On~s~!");
                         }
                     }
@@ -1461,14 +1461,14 @@ namespace VehicleControl
                         if (vehicle.AreLightsOn)
                         {
                             vehicle.AreLightsOn = false;
-                            lsub1.Checked = false;
-                            lsub1.Enabled = false;
+                            highBeamsCheckbox.Checked = false;
+                            highBeamsCheckbox.Enabled = false;
                             ShowNotify("~s~You Toggled The Vehicle's Low Light Beams ~r~Off~s~!");
                         }
                     }
                 }
 
-                if (item == lsub1)
+                if (item == highBeamsCheckbox)
                 {
                     if (checked_)
                     {
@@ -1508,18 +1508,18 @@ namespace VehicleControl
             }
             if(NeonLightMenuItems.Count > 0)
             {
-                UIMenu sub2 = _menuPool.AddSubMenu(Sub, "~s~Toggle Neon Lights");
+                UIMenu neonMenu = _menuPool.AddSubMenu(lightsMenu, "~s~Toggle Neon Lights");
 
                 foreach (UIMenuItem item in NeonLightMenuItems)
                 {
-                    sub2.AddItem(item);
+                    neonMenu.AddItem(item);
                 }
                 UIMenuItem toggleAll = new UIMenuItem("~s~Toggle All Neon Lights", "~s~Toggle ~g~On~s~/~r~Off~s~ The Vehicle's Neon Lights.");
                 if (AvailableNeonLights.Count > 1)
-                    sub2.AddItem(toggleAll);
-                sub2.RefreshIndex();
+                    neonMenu.AddItem(toggleAll);
+                neonMenu.RefreshIndex();
 
-                sub2.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
+                neonMenu.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
                 {
                     if (AvailableNeonLights.Count - 1 < index)
                     {
@@ -1566,7 +1566,7 @@ namespace VehicleControl
             }
             
 
-            UIMenu ctrlLights = _menuPool.AddSubMenu(Sub, "~s~Toggle Other Lights");
+            UIMenu ctrlLights = _menuPool.AddSubMenu(lightsMenu, "~s~Toggle Other Lights");
             UIMenuCheckboxItem interiorCheckbox = new UIMenuCheckboxItem("~s~Toggle Interior Lights", currentVehicleState.InteriorLightEnabled, "~s~Toggle ~g~On~s~/~r~Off~s~ The Vehicle's Interior Lights.");
             interiorCheckbox.Enabled = true; ctrlLights.AddItem(interiorCheckbox);
             MenuUpdater.AddCheckBox(ref interiorCheckbox, ref currentVehicleState.InteriorLightEnabledReference);
@@ -1644,7 +1644,7 @@ namespace VehicleControl
 
             });
 
-            Sub.RefreshIndex();
+            lightsMenu.RefreshIndex();
             //ToggleDoors
             Array doors = Enum.GetValues(typeof(VehicleDoorIndex));
             List<UIMenuItem> doorsItemList = new List<UIMenuItem> { };
@@ -1667,18 +1667,18 @@ namespace VehicleControl
             if (doorsItemList.Count > 0)
             {
                 currentVehicleState.AllDoorsOpen = AllDoorsOpen;
-                UIMenu subd = _menuPool.AddSubMenu(sub1, "~s~Manage Doors");
+                UIMenu doorsMenu = _menuPool.AddSubMenu(sub1, "~s~Manage Doors");
 
                 foreach (UIMenuItem item in doorsItemList)
                 {
-                    subd.AddItem(item);
+                    doorsMenu.AddItem(item);
                 }
                 UIMenuItem toggleAll = new UIMenuItem("~s~Toggle All Doors");
                 if (AvailableDoors.Count > 1)
-                    subd.AddItem(toggleAll);
-                subd.RefreshIndex();
+                    doorsMenu.AddItem(toggleAll);
+                doorsMenu.RefreshIndex();
 
-                subd.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
+                doorsMenu.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
                 {
                     if (AvailableDoors.Count - 1 < index)
                     {
@@ -1742,18 +1742,18 @@ namespace VehicleControl
 
             if (windowsItemList.Count > 0)
             {
-                UIMenu subd = _menuPool.AddSubMenu(sub1, "~s~Manage Windows");
+                UIMenu windowsMenu = _menuPool.AddSubMenu(sub1, "~s~Manage Windows");
 
                 foreach (UIMenuItem item in windowsItemList)
                 {
-                    subd.AddItem(item);
+                    windowsMenu.AddItem(item);
                 }
                 UIMenuItem toggleAll = new UIMenuItem("~s~Toggle All Windows");
                 if (AvailableWindows.Count > 1)
-                    subd.AddItem(toggleAll);
-                subd.RefreshIndex();
+                    windowsMenu.AddItem(toggleAll);
+                windowsMenu.RefreshIndex();
 
-                subd.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
+                windowsMenu.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
                 {
                     if (AvailableWindows.Count - 1 < index)
                     {
@@ -1785,31 +1785,31 @@ namespace VehicleControl
             }
 
             
-            UIMenuCheckboxItem checkbox = new UIMenuCheckboxItem("~s~Toggle Lock", vehicle.LockStatus == VehicleLockStatus.Locked, "~g~Unlock~s~/~r~Lock~s~ The Vehicle.");
-            sub1.AddItem(checkbox);
-            checkbox.Enabled = true;
-            MenuUpdater.AddCheckBox(ref checkbox, ref currentVehicleState.VehicleLockedReference);
+            UIMenuCheckboxItem lockCheckbox = new UIMenuCheckboxItem("~s~Toggle Lock", vehicle.LockStatus == VehicleLockStatus.Locked, "~g~Unlock~s~/~r~Lock~s~ The Vehicle.");
+            sub1.AddItem(lockCheckbox);
+            lockCheckbox.Enabled = true;
+            MenuUpdater.AddCheckBox(ref lockCheckbox, ref currentVehicleState.VehicleLockedReference);
 
             UIMenuCheckboxItem handbrake = new UIMenuCheckboxItem("~s~Toggle Hand Brake", currentVehicleState.HandbrakeOn, "~g~Release~s~/~r~Pull~s~ The Vehicle Hand Brake.");
             sub1.AddItem(handbrake);
             handbrake.Enabled = true;
             MenuUpdater.AddCheckBox(ref handbrake, ref currentVehicleState.HandbrakeOnReference);
 
-            UIMenuCheckboxItem checkbox1 = new UIMenuCheckboxItem("~s~Toggle Persistence", vehicle.IsPersistent, "~s~Block The Vehicle From Being Removed From The Game.");
-            sub1.AddItem(checkbox1);
-            checkbox1.Enabled = true;
+            UIMenuCheckboxItem persistenceCheckbox = new UIMenuCheckboxItem("~s~Toggle Persistence", vehicle.IsPersistent, "~s~Block The Vehicle From Being Removed From The Game.");
+            sub1.AddItem(persistenceCheckbox);
+            persistenceCheckbox.Enabled = true;
 
-            UIMenuCheckboxItem checkbox2 = new UIMenuCheckboxItem("~s~Toggle Vehicle's Blip", false, "~s~Toggle Vehicle's Icon On The Map.");
-            sub1.AddItem(checkbox2);
-            checkbox2.Enabled = true;
+            UIMenuCheckboxItem blipCheckbox = new UIMenuCheckboxItem("~s~Toggle Vehicle's Blip", false, "~s~Toggle Vehicle's Icon On The Map.");
+            sub1.AddItem(blipCheckbox);
+            blipCheckbox.Enabled = true;
 
             UIMenuCheckboxItem roofCheckbox = null;
             if (vehicle.IsConvertible)
             {
-                Boolean roofState2 = false;
+                Boolean roofOpen = false;
                 if (vehicle.RoofState == VehicleRoofState.Opened || vehicle.RoofState == VehicleRoofState.Opening)
-                    roofState2 = true;
-                roofCheckbox = new UIMenuCheckboxItem("~s~Toggle Vehicle's Roof", roofState2, "~s~ Toggle The Vehicle's Roof.");
+                    roofOpen = true;
+                roofCheckbox = new UIMenuCheckboxItem("~s~Toggle Vehicle's Roof", roofOpen, "~s~ Toggle The Vehicle's Roof.");
                 sub1.AddItem(roofCheckbox);
                 roofCheckbox.Enabled = true;
             }
@@ -1834,12 +1834,12 @@ namespace VehicleControl
             sub1.AddItem(radio);
             radio.Enabled = true;
 
-            sub1.AddItem(button);
-            sub1.AddItem(button2);
+            sub1.AddItem(callButton);
+            sub1.AddItem(removeButton);
 
 
-            if (currentVehicleState.IsLocked()) checkbox.Checked = true; else checkbox.Checked = false;
-            if (vehicle.AttachedBlip != null && vehicle.AttachedBlip.Alpha != 0) checkbox2.Checked = true; else checkbox2.Checked = false;
+            if (currentVehicleState.IsLocked()) lockCheckbox.Checked = true; else lockCheckbox.Checked = false;
+            if (vehicle.AttachedBlip != null && vehicle.AttachedBlip.Alpha != 0) blipCheckbox.Checked = true; else blipCheckbox.Checked = false;
             sub1.RefreshIndex();
 
             sub1.OnItemSelect += new ItemSelectEvent((sender, item, index) =>
@@ -1914,7 +1914,7 @@ namespace VehicleControl
                     }
                 }
 
-                if (item == checkbox)
+                if (item == lockCheckbox)
                 {
                     if (checked_)
                     {
@@ -1950,7 +1950,7 @@ namespace VehicleControl
                     }
                 }
 
-                if (item == checkbox1)
+                if (item == persistenceCheckbox)
                 {
                     if (checked_)
                     {
@@ -1964,7 +1964,7 @@ namespace VehicleControl
                     }
                 }
 
-                if (item == checkbox2)
+                if (item == blipCheckbox)
                 {
                     if (checked_)
                     {
@@ -2118,13 +2118,13 @@ namespace VehicleControl
         {
             if (!GamePlayer.IsInVehicle(vehicle))
             {
-                Ped unknown = null;
+                Ped hiddenDriver = null;
                 if (vehicle.Driver == null)
                 {
-                    unknown = World.CreateRandomPed(new Vector3(0, 0, 0));
-                    unknown.IsVisible = false;
-                    unknown.Task.ClearAll();
-                    unknown.Task.WarpIntoVehicle(vehicle, VehicleSeat.Driver);
+                    hiddenDriver = World.CreateRandomPed(new Vector3(0, 0, 0));
+                    hiddenDriver.IsVisible = false;
+                    hiddenDriver.Task.ClearAll();
+                    hiddenDriver.Task.WarpIntoVehicle(vehicle, VehicleSeat.Driver);
                     Wait(100);
                 }
                 vehicle.IsRadioEnabled = true;
@@ -2136,8 +2136,8 @@ namespace VehicleControl
 
                 ShowNotify("~s~Vehicle's Radio Station Changed To ~b~" + radioStation + "~s~!");
 
-                if (unknown != null)
-                    unknown.Delete();
+                if (hiddenDriver != null)
+                    hiddenDriver.Delete();
                 Log("Vehicle's Radio Station Set " + radioStation);
             }
             else
