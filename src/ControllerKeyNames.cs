@@ -63,7 +63,7 @@ namespace VehicleControl
                 if (parsed)
                 {
                     if (val == control)
-                        return Xbox[i, 1].ToString();
+                        return Xbox[i, 1];
                 }
 
             }

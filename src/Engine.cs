@@ -139,7 +139,7 @@ namespace VehicleControl
                 else
                 {
                     EngineControlEnabledReference.Value = EngineControlEnabled;
-                    Function.Call((Hash)0xB9EFD5C25018725A, new InputArgument[] { "LoadMPData", true }); // LoadMPData
+                    Function.Call((Hash)0xB9EFD5C25018725A, "LoadMPData", true); // LoadMPData
 
                    
                     if (FobKey != null && !Function.Call<bool>(Hash.IS_ENTITY_PLAYING_ANIM, GamePlayer, "anim@mp_player_intmenu@key_fob@","fob_click", 3))

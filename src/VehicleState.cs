@@ -219,14 +219,12 @@ namespace VehicleControl
         {
             if (IsAlive && Exists)
             {
-                var t = Enum.GetValues(typeof(VehicleWindowIndex));
-
-                foreach(VehicleWindowIndex enum_name in t)
+                foreach (VehicleWindowIndex window in Enum.GetValues(typeof(VehicleWindowIndex)))
                 {
-                    if (Windows[(int)enum_name]) vehicle.Windows[enum_name].RollDown();
-                    else vehicle.Windows[enum_name].RollUp();
+                    if (Windows[(int)window]) vehicle.Windows[window].RollDown();
+                    else vehicle.Windows[window].RollUp();
 
-                    if (repair && !vehicle.Windows[enum_name].IsIntact) vehicle.Windows[enum_name].Repair();
+                    if (repair && !vehicle.Windows[window].IsIntact) vehicle.Windows[window].Repair();
                 }
             }
         }
@@ -317,10 +315,9 @@ namespace VehicleControl
             {
                 if (!IsLocked() || Engine.CanOpenDoorsOnVehicleLock)
                 {
-                    var t = Enum.GetValues(typeof(VehicleDoorIndex));
-                    foreach (VehicleDoorIndex enum_name in t)
+                    foreach (VehicleDoorIndex door in Enum.GetValues(typeof(VehicleDoorIndex)))
                     {
-                        vehicle.Doors[enum_name].Open();
+                        vehicle.Doors[door].Open();
                     }
 
                     AllDoorsOpen = true;
@@ -346,10 +343,9 @@ namespace VehicleControl
         {
             if (IsAlive && Exists)
             {
-                var t = Enum.GetValues(typeof(VehicleDoorIndex));
-                foreach (VehicleDoorIndex enum_name in t)
+                foreach (VehicleDoorIndex door in Enum.GetValues(typeof(VehicleDoorIndex)))
                 {
-                    vehicle.Doors[enum_name].Close(false);
+                    vehicle.Doors[door].Close(false);
                 }
 
                 AllDoorsOpen = false;
@@ -373,12 +369,10 @@ namespace VehicleControl
         {
             if (IsAlive && Exists)
             {
-                var t = Enum.GetValues(typeof(VehicleWindowIndex));
-
-                foreach (VehicleWindowIndex enum_name in t)
+                foreach (VehicleWindowIndex window in Enum.GetValues(typeof(VehicleWindowIndex)))
                 {
-                    vehicle.Windows[enum_name].RollDown();
-                    Windows[(int)enum_name] = true;
+                    vehicle.Windows[window].RollDown();
+                    Windows[(int)window] = true;
                 }
 
                 return true;
@@ -390,12 +384,10 @@ namespace VehicleControl
         {
             if (IsAlive && Exists)
             {
-                var t = Enum.GetValues(typeof(VehicleWindowIndex));
-
-                foreach (VehicleWindowIndex enum_name in t)
+                foreach (VehicleWindowIndex window in Enum.GetValues(typeof(VehicleWindowIndex)))
                 {
-                    vehicle.Windows[enum_name].RollUp();
-                    Windows[(int)enum_name] = false;
+                    vehicle.Windows[window].RollUp();
+                    Windows[(int)window] = false;
                 }
 
                 return true;

@@ -101,22 +101,22 @@ namespace VehicleControl
 
         public static List<VehicleState> GetVehicles(bool sorted)
         {
-            List<VehicleState> sorted2 = new List<VehicleState>();
+            List<VehicleState> vehicles = new List<VehicleState>();
             if (sorted)
             {
                 for (int i = ManagedVehicles.ToList().Count - 1; i >= 0; i--)
                 {
-                    sorted2.Add(ManagedVehicles[i]);
+                    vehicles.Add(ManagedVehicles[i]);
                 }
             }
             else
             {
                 foreach (VehicleState state in ManagedVehicles.ToList())
                 {
-                    sorted2.Add(state);
+                    vehicles.Add(state);
                 }
             }
-            return sorted2;
+            return vehicles;
         }
 
         public static void AddVehicle(GTA.Vehicle vehicle)

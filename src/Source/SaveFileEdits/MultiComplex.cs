@@ -172,8 +172,8 @@ namespace VehicleControl
             if (data.Equals(string.Empty) || data.Equals(" "))
                 return new MultiComplex<T>();
 
-            string[] data2 = data.Split(' ');
-            foreach (string key in data2)
+            string[] keys = data.Split(' ');
+            foreach (string key in keys)
             {
                 if (key is T)
                 {

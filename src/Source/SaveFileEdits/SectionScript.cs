@@ -105,8 +105,8 @@ namespace VehicleControl
             {
                 for (int i = 0; i < lines.Count(); i++)
                 {
-                    string[] index2 = lines[i].Split(INDEX_SPLIT);
-                    if (lines[i].Equals(line) || index2[0].Equals(index))
+                    string[] data = lines[i].Split(INDEX_SPLIT);
+                    if (lines[i].Equals(line) || data[0].Equals(index))
                     {
                         found = true;
                         lines[i] = line;
@@ -131,8 +131,8 @@ namespace VehicleControl
             {
                 for (int i = 0; i < lines.Count(); i++)
                 {
-                    string[] index2 = lines[i].Split(INDEX_SPLIT);
-                    if (lines[i].Equals(line) || index2[0].Equals(index))
+                    string[] data = lines[i].Split(INDEX_SPLIT);
+                    if (lines[i].Equals(line) || data[0].Equals(index))
                     {
                         found = true;
                         lines[i] = line;
@@ -197,22 +197,22 @@ namespace VehicleControl
                     string[] data = lines[i].Split(INDEX_SPLIT);
                     if (data[0].Equals(index))
                     {
-                        string data2 = lines[i];
+                        string value = lines[i];
 
                         for (int c = 0; c < data[0].Length + 1; c++)
                         {
 
-                            data2 = data2.Substring(1);
+                            value = value.Substring(1);
 
                         }
 
-                        if (data2 is T)
+                        if (value is T)
                         {
-                            return (T)((object)data2);
+                            return (T)((object)value);
                         }
                         try
                         {
-                            return typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), data2) : (T)Convert.ChangeType(data2, typeof(T));
+                            return typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), value) : (T)Convert.ChangeType(value, typeof(T));
                         }
                         catch (Exception)
                         {
@@ -238,16 +238,16 @@ namespace VehicleControl
                     string[] data = lines[i].Split(INDEX_SPLIT);
                     if (data[0].Equals(index))
                     {
-                        string data2 = lines[i];
+                        string value = lines[i];
 
                         for (int c = 0; c < data[0].Length + 1; c++)
                         {
 
-                            data2 = data2.Substring(1);
+                            value = value.Substring(1);
 
                         }
 
-                        result = data2;
+                        result = value;
                     }
                 }
             }
@@ -345,8 +345,8 @@ namespace VehicleControl
 
             for (int i = 0; i < lines.Count(); i++)
             {
-                string[] index2 = lines[i].Split(INDEX_SPLIT);
-                if (index2[0].Equals(index))
+                string[] data = lines[i].Split(INDEX_SPLIT);
+                if (data[0].Equals(index))
                 {
                     lines.RemoveAt(i);
                     break;
@@ -374,12 +374,12 @@ namespace VehicleControl
                 {
                     try
                     {
-                        string line2 = line;
+                        string text = line;
                         if (_password != null)
                         {
-                            line2 = Security.EncryptString(line2, this._password);
+                            text = Security.EncryptString(text, this._password);
                         }
-                        w.WriteLine(line2);
+                        w.WriteLine(text);
                     }
                     catch (Exception ex)
                     {
@@ -481,25 +481,25 @@ namespace VehicleControl
 
         public List<string> GetAllData()
         {
-            List<string> data2 = new List<string>();
+            List<string> allData = new List<string>();
 
             Dictionary<string, string[]> data = ReadFile();
             foreach (KeyValuePair<string, string[]> lines in data)
             {
-                data2.Add(lines.Key);
+                allData.Add(lines.Key);
 
                 foreach (string line in lines.Value)
                 {
-                    data2.Add(line);
+                    allData.Add(line);
                 }
 
                 // The amount of empty spaces bewteen sections
                 for (int i = 0; i < LINES_BETWEEN_SECTIONS; i++)
                 {
-                    data2.Add("");
+                    allData.Add("");
                 }
             }
-            return data2;
+            return allData;
         }
         #endregion
         #region File Editing
@@ -552,32 +552,32 @@ namespace VehicleControl
             Dictionary<string, string[]> data = new Dictionary<string, string[]>();
 
             string section = "";
-            List<string> data2 = new List<string>();
+            List<string> sectionLines = new List<string>();
 
-            foreach (string line2 in ReadAllLines())
+            foreach (string line in ReadAllLines())
             {
-                if (string.IsNullOrEmpty(line2))
+                if (string.IsNullOrEmpty(line))
                     continue;
 
-                if (line2.StartsWith(SECTION_START))
+                if (line.StartsWith(SECTION_START))
                 {
-                    section = line2.Substring(1);
+                    section = line.Substring(1);
 
-                    if (line2.EndsWith(SECTION_END) && !section.Contains(SECTION_START))
+                    if (line.EndsWith(SECTION_END) && !section.Contains(SECTION_START))
                     {
                         section = section.Remove(section.Length - 1, 1);
-                        data.Add(section, data2.ToArray());
-                        data2.Clear();
+                        data.Add(section, sectionLines.ToArray());
+                        sectionLines.Clear();
                     }
                 }
-                else if (line2.EndsWith(SECTION_END) || line2.StartsWith(SECTION_END))
+                else if (line.EndsWith(SECTION_END) || line.StartsWith(SECTION_END))
                 {
-                    data.Add(section, data2.ToArray());
-                    data2.Clear();
+                    data.Add(section, sectionLines.ToArray());
+                    sectionLines.Clear();
                 }
                 else
                 {
-                    data2.Add(line2);
+                    sectionLines.Add(line);
                 }
             }
 
