@@ -55,7 +55,7 @@ namespace VehicleControl
         }
         #endregion
 
-        #region Directory Creation
+        #region File Creation
         public void CreateFile()
         {
             if (FoundFile()) return;
