@@ -516,6 +516,9 @@ namespace VehicleControl
                 {
                     if (!_menuPool.IsAnyMenuOpen())
                     {
+                        _menuPool = new MenuPool();
+                        _menuPool.Add(mainMenu);
+                        MenuUpdater.Clear();
                         mainMenu.Clear();
                         int i = 0;
                         foreach (VehicleState vehicleState in VehicleManager.GetVehicles(true))
@@ -993,7 +996,7 @@ namespace VehicleControl
                     + "~s~ Keybinds. Current Keybinds ~r~" + keyText;
 
                         LoadConfigFile(false);
-                        eventHandler.UnregisterEventHandler("AddKey");
+                        eventHandler.UnregisterEventHandler("AddKeys");
                         eventHandler.UnregisterEventHandler("CancelKeys");
                         eventHandler.UnregisterEventHandler("SaveKeys");
 
@@ -1011,7 +1014,7 @@ namespace VehicleControl
                         ShowNotify("~b~" + keyname + "~s~ Keybinds Change Canceled.", true); 
                         Screen.ShowSubtitle("~b~" + keyname + "~s~ Keybinds Change Canceled.", 5000);
 
-                        eventHandler.UnregisterEventHandler("AddKey");
+                        eventHandler.UnregisterEventHandler("AddKeys");
                         eventHandler.UnregisterEventHandler("SaveKeys");
                         eventHandler.UnregisterEventHandler("CancelKeys");
 
@@ -1072,7 +1075,7 @@ namespace VehicleControl
                     + " ~s~Keybinds. Current Keybinds ~r~" + keyText;
 
                         LoadConfigFile(false);
-                        eventHandler.UnregisterEventHandler("AddKey");
+                        eventHandler.UnregisterEventHandler("AddKeys");
                         eventHandler.UnregisterEventHandler("CancelKeys");
                         eventHandler.UnregisterEventHandler("SaveKeys");
 
@@ -1090,7 +1093,7 @@ namespace VehicleControl
                         ShowNotify("~b~" + keyname + "~s~ Keybinds Change Canceled.", true); 
                         Screen.ShowSubtitle("~b~" + keyname + "~s~ Keybinds Change Canceled.", 5000);
 
-                        eventHandler.UnregisterEventHandler("AddKey");
+                        eventHandler.UnregisterEventHandler("AddKeys");
                         eventHandler.UnregisterEventHandler("SaveKeys");
                         eventHandler.UnregisterEventHandler("CancelKeys");
 
@@ -1219,6 +1222,7 @@ namespace VehicleControl
                 {
                     if(attempts > 0)
                     {
+                        attempts = 0;
                         _config.Delete();
                         LoadConfigFile(false);
                         ShowNotify("~s~Config File Has Been Reseted.", true);
@@ -2091,7 +2095,7 @@ namespace VehicleControl
                 {
                     if (checked_)
                     {
-                        if (vehicle.RoofState != VehicleRoofState.Opened || vehicle.RoofState != VehicleRoofState.Opening)
+                        if (vehicle.RoofState != VehicleRoofState.Opened && vehicle.RoofState != VehicleRoofState.Opening)
                         {
                             vehicle.RoofState = VehicleRoofState.Opening;
                             ShowNotify("~s~Vehicle's Roof ~g~Opened~s~!");
@@ -2101,7 +2105,7 @@ namespace VehicleControl
                     }
                     else
                     {
-                        if (vehicle.RoofState != VehicleRoofState.Closed || vehicle.RoofState != VehicleRoofState.Closing)
+                        if (vehicle.RoofState != VehicleRoofState.Closed && vehicle.RoofState != VehicleRoofState.Closing)
                         {
                             vehicle.RoofState = VehicleRoofState.Closing;
                             ShowNotify("~s~Vehicle's Roof ~r~Closed~s~!");

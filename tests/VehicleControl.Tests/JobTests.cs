@@ -31,8 +31,16 @@ namespace VehicleControl.Tests
         public void DrivenVehiclesAreManagedNewestFirstUpToTheMaximumAndDeletedOnesDropOut()
         {
             Vehicle police = ScriptHost.CreateVehicle("Police", "LSPD 03", new Vector3(0, 30, 0), siren: true);
-            Engine.MaxManagedVehicles = 2;
             Drive(Car);
+            Drive(Convertible);
+            Drive(police);
+            VehicleState carState = VehicleManager.GetVehicleState(Car);
+            Engine.MaxManagedVehicles = 1;
+            ScriptHost.Frame();
+            Assert.Equal(new[] { police }, VehicleManager.GetVehicles(true).Select(state => state.vehicle));
+            Assert.True(carState.disposed);
+
+            Engine.MaxManagedVehicles = 2;
             Drive(Convertible);
             Drive(police);
             Assert.Equal(new[] { police, Convertible }, VehicleManager.GetVehicles(true).Select(state => state.vehicle));
@@ -93,6 +101,11 @@ namespace VehicleControl.Tests
             Engine.CanOpenDoorsOnVehicleLock = true;
             Press(Keys.X);
             Assert.True(Convertible.Doors[VehicleDoorIndex.FrontLeftDoor].IsOpen);
+
+            Press(Keys.B, Keys.Enter, Keys.OemCloseBrackets, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down);
+            Shown();
+            Press(Keys.Enter);
+            Assert.DoesNotContain("Vehicle's Roof Closed!", Shown());
         }
 
         [Fact]
@@ -226,6 +239,9 @@ namespace VehicleControl.Tests
             Assert.Single(Regex.Matches(Shown(), "Are you sure you want to reset"));
             Assert.Contains("EngineAutoOn False", Ini);
             Assert.Equal(DrivingStyle.AvoidTrafficExtremely, Engine.CalledVehicleDrivingStyle);
+            Press(Keys.Enter, Keys.Up, Keys.Enter);
+            Assert.Single(Regex.Matches(Shown(), "Are you sure you want to reset"));
+            Assert.Contains("EngineAutoOn True", Ini);
         }
 
         [Fact]

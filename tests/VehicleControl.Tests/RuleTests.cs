@@ -23,12 +23,14 @@ namespace VehicleControl.Tests
             file.SetValue("[B]", "Name", "two words");
             file.SetValue("[B]", "Style", DrivingStyle.Rushed);
             file.SetValue("[B]", "Speed", "fast");
+            file.SetValue("[B]", "Brace", "a}");
             Assert.Equal(new[] { "[A]", "[B]" }, file.GetAllSections());
 
             SectionScript read = new SectionScript(path);
             Assert.Equal(9, read.GetValue("[A]", "Max", 0));
             Assert.Equal("two words", read.GetValue("[B]", "Name", ""));
             Assert.Equal(DrivingStyle.Rushed, read.GetValue("[B]", "Style", DrivingStyle.Normal));
+            Assert.Equal("a}", read.GetValue("[B]", "Brace", ""));
             Assert.Equal(50, read.GetValue("[B]", "Speed", 50));
             Assert.Equal(DrivingStyle.Normal, read.GetValue("[B]", "Speed", DrivingStyle.Normal));
             read.RemoveValue("[A]", "Max");
@@ -55,6 +57,7 @@ namespace VehicleControl.Tests
             Assert.Equal("17 84", keys.ToString());
             Assert.Equal("17 84", MultiComplex<int>.FromString("17 x 84").ToString());
             Assert.True(MultiComplex<int>.FromString(" ").IsEmpty());
+            Assert.Equal("Hood Trunk", MultiComplex<VehicleDoorIndex>.FromString("Hood Trunk").ToString());
             Assert.True(keys.Equals(new MultiComplex<int>(84, 17)));
             Assert.Contains(new MultiComplex<int>(84, 17), new HashSet<MultiComplex<int>> { keys });
             Assert.False(keys.Equals(new MultiComplex<int>(84)));

@@ -165,8 +165,8 @@ namespace VehicleControl
             }
             if (ManagedVehicles.ToList().Count > MaxManagedVehicles)
             {
-                for (int i = 0; i < (ManagedVehicles.Count() - MaxManagedVehicles); i++)
-                    ManagedVehicles.RemoveAt(i);
+                while (ManagedVehicles.Count() > MaxManagedVehicles)
+                    RemoveVehicle(ManagedVehicles[0].vehicle);
             }
         }
 

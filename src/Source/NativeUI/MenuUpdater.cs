@@ -71,6 +71,12 @@ namespace VehicleControl
             }
         }
 
+        public static void Clear()
+        {
+            Checkboxes.Clear();
+            CheckboxesEnabled.Clear();
+        }
+
         public static void Update()
         {
             UpdateCheckBoxes();

@@ -182,7 +182,7 @@ namespace VehicleControl
                 }
                 try
                 {
-                    items.Add((T)Convert.ChangeType(key, typeof(T)));
+                    items.Add((T)(typeof(T).IsEnum ? Enum.Parse(typeof(T), key) : Convert.ChangeType(key, typeof(T))));
                 }
                 catch (Exception ex)
                 {

@@ -570,7 +570,7 @@ namespace VehicleControl
                         sectionLines.Clear();
                     }
                 }
-                else if (line.EndsWith(SECTION_END) || line.StartsWith(SECTION_END))
+                else if (line.StartsWith(SECTION_END))
                 {
                     data.Add(section, sectionLines.ToArray());
                     sectionLines.Clear();
